@@ -147,15 +147,15 @@ public partial class PartQuizPage : ContentPage
             {
                 var item = new QuizItem(
                     id: Convert.ToInt32(reader["ID"]),
-                    時代: reader["時代"] as string ?? "",
-                    部分: reader["部分"] as string ?? "",
-                    q: reader["問題"] as string ?? "",
-                    c1: reader["選択肢1"] as string ?? "",
-                    c2: reader["選択肢2"] as string ?? "",
-                    c3: reader["選択肢3"] as string ?? "",
-                    c4: reader["選択肢4"] as string ?? "",
+                    zidai: reader["時代"] as string ?? "",
+                    section: reader["部分"] as string ?? "",
+                    question: reader["問題"] as string ?? "",
+                    choice1: reader["選択肢1"] as string ?? "",
+                    choice2: reader["選択肢2"] as string ?? "",
+                    choice3: reader["選択肢3"] as string ?? "",
+                    choice4: reader["選択肢4"] as string ?? "",
                     answer: Convert.ToInt32(reader["答え"]),
-                    diff: Convert.ToInt32(reader["難易度"]),
+                    nanido: Convert.ToInt32(reader["難易度"]),
                     explanation: reader["解説"] as string ?? ""
                 );
                 m_quizItems.Add(item);
