@@ -4,14 +4,14 @@ namespace pelneza
     {
         public MainPage()
         {
+            // Loading here, before InitializeComponent, puts the saved font into the styles before
+            // this page's labels take them.
+            gSetting.LoadSettings();
             InitializeComponent();
             // Windows[0] assumes the window from App.CreateWindow already exists when the page is
             // constructed.
             Microsoft.Maui.Controls.Application.Current.Windows[0].Width = 600;
             Microsoft.Maui.Controls.Application.Current.Windows[0].Height = 600;
-            // Loading here, after InitializeComponent, applies the styles before the page is first
-            // shown.
-            gSetting.LoadSettings();
         }
 
         // クイズを始めるボタンで呼ばれる

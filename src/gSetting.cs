@@ -41,9 +41,10 @@ namespace pelneza
                     }
                 }
             }
+            gSound.SetVolume(m_音量);
 
-            // The style is changed in place, so every element using SubHeadline picks up the font
-            // without reloading the page.
+            // The style is changed in place, so every element that takes SubHeadline after this call
+            // gets the font; elements already made keep the one they had.
             if (Microsoft.Maui.Controls.Application.Current.Resources.TryGetValue("SubHeadline", out var styleSubHeadline))
             {
                 if (styleSubHeadline is Microsoft.Maui.Controls.Style style)
