@@ -30,8 +30,8 @@ namespace pelneza
 
             var app = builder.Build();
 
-            // DBのファイルをコピーする処理を呼び出す
-            Task.Run(() => DatabaseInitializer.EnsureDatabaseAsync());
+            // DBのファイルをコピーする処理を呼び出す（最初の画面が設定を読む前に済ませる）
+            Task.Run(() => DatabaseInitializer.EnsureDatabaseAsync()).Wait();
 
             // ビルドされたサービスを保持（音の再生などで使う）
             Services = app.Services;

@@ -1,4 +1,5 @@
 using Microsoft.Data.Sqlite;
+using Microsoft.Maui.Storage;
 using System.Linq;
 
 namespace pelneza
@@ -6,11 +7,10 @@ namespace pelneza
     public static class gSetting
     {
         /// <summary>
-        /// The connection string holds only the bare file name, so it resolves against the process
-        /// working directory, not AppDataDirectory where DatabaseInitializer writes.
+        /// Opens the copy that DatabaseInitializer puts in AppDataDirectory.
         /// </summary>
         private static string DatabaseFile = "history_2026_01_24.sqlite3";
-        private static string ConnectionString = $"Data Source={DatabaseFile}";
+        private static string ConnectionString = $"Data Source={Path.Combine(FileSystem.AppDataDirectory, DatabaseFile)}";
 
         public static  bool m_音の有無 { get; set; } = true;
         public static  int m_音量 { get; set; } = 50;

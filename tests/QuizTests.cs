@@ -1,3 +1,5 @@
+using Microsoft.Data.Sqlite;
+
 namespace pelneza.Tests;
 
 public class QuizTests
@@ -35,6 +37,37 @@ public class QuizTests
         Assert.Contains("==== EraPartSelectionPage", app.Type("1"));
         Assert.Equal(["1|1|1|縄文時代|縄文01_社会|1", "2|1|0|縄文時代|縄文01_社会|1", "3|3|1|縄文時代|縄文01_社会|2"],
             AppRun.Query(app.AppDataDb, "SELECT * FROM クイズ_解答履歴"));
+    }
+
+    [Fact]
+    public void APartOfMoreThanTenQuestions_IsPlayedThrough_AndItsFirstTenAnswersAreRecorded()
+    {
+        using var app = new AppRun();
+        Directory.CreateDirectory(Path.GetDirectoryName(app.AppDataDb)!);
+        File.Copy(app.WorkingDb, app.AppDataDb);
+        using (var connection = new SqliteConnection($"Data Source={app.AppDataDb};Pooling=False"))
+        {
+            connection.Open();
+            var copy = "INSERT INTO クイズ_問題 (時代, 部分, 問題, 選択肢1, 選択肢2, 選択肢3, 選択肢4, 答え, 難易度, 解説) " +
+                "SELECT 時代, 部分, 問題, 選択肢1, 選択肢2, 選択肢3, 選択肢4, 答え, 難易度, 解説 FROM クイズ_問題 WHERE 部分 = @part;";
+            using var command = new SqliteCommand(copy + copy, connection);
+            command.Parameters.AddWithValue("@part", "縄文01_社会");
+            command.ExecuteNonQuery();
+        }
+        app.Start();
+        app.Type("1");
+        app.Type("1");
+        Assert.Contains("問題 1 / 12", app.Type("1"));
+
+        string page = "";
+        for (int i = 0; i < 12; i++)
+        {
+            app.Type("1");
+            page = app.Type("5");
+        }
+        Assert.Equal(12, page.Split('\n').Count(l => l.StartsWith("判定")));
+        app.Type("1");
+        Assert.Equal([10L], AppRun.Query(app.AppDataDb, "SELECT COUNT(*) FROM クイズ_解答履歴"));
     }
 
     [Fact]

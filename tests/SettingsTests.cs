@@ -13,8 +13,9 @@ public class SettingsTests
         Assert.Contains("見本です。　〔フォント DejaVu Sans・大きさ 24〕", app.Type("4 DejaVu Sans"));
         Assert.Contains("【保存】設定をデータベースに保存しました", app.Type("5"));
         app.Type("1");
+        Assert.Contains("製作：架空スタジオ 2026/5/18　〔フォント DejaVu Sans・大きさ 24〕", app.Type("7"));
         app.End();
-        Assert.Equal(["1|80|24|DejaVu Sans"], AppRun.Query(app.WorkingDb, "SELECT * FROM 設定"));
+        Assert.Equal(["1|80|24|DejaVu Sans"], AppRun.Query(app.AppDataDb, "SELECT * FROM 設定"));
 
         Assert.Contains("製作：架空スタジオ 2026/5/18　〔フォント DejaVu Sans・大きさ 24〕", app.Start());
         var settings = app.Type("2");
@@ -46,7 +47,7 @@ public class SettingsTests
         var first = AppRun.Query(app.AppDataDb, "SELECT フォント名 FROM 利用可能フォント ORDER BY フォント名").First();
         foreach (var text in new[] { "[1] スイッチ オン", "[2] スライダー 50（0～100）", "[3] スライダー 18（10～40）", $"[4] 選択 {first}" })
             Assert.Contains(text, page);
-        Assert.Equal([$"1|50|18|{first}"], AppRun.Query(app.WorkingDb, "SELECT * FROM 設定"));
+        Assert.Equal([$"1|50|18|{first}"], AppRun.Query(app.AppDataDb, "SELECT * FROM 設定"));
     }
 
     [Fact]
@@ -61,8 +62,10 @@ public class SettingsTests
         Assert.Contains("==== SettingsPage", app.Type("2"));
 
         app.Type("7");
-        Assert.Contains("==== MainPage", app.Type("1"));
-        Assert.Empty(AppRun.Query(app.WorkingDb, "SELECT * FROM 設定"));
+        var title = app.Type("1");
+        Assert.Contains("==== MainPage", title);
+        Assert.DoesNotContain("[0] ←", title);
+        Assert.Empty(AppRun.Query(app.AppDataDb, "SELECT * FROM 設定"));
 
         app.Type("2");
         app.Type("2 30");
@@ -70,7 +73,7 @@ public class SettingsTests
         app.Type("2");
         Assert.Contains("【保存】設定をデータベースに保存しました", app.Type("1"));
         Assert.Contains("==== MainPage", app.Type("1"));
-        Assert.Equal([30L], AppRun.Query(app.WorkingDb, "SELECT 音量 FROM 設定"));
+        Assert.Equal([30L], AppRun.Query(app.AppDataDb, "SELECT 音量 FROM 設定"));
     }
 
     [Fact]

@@ -33,7 +33,11 @@ public class TitleAndEraTests
             Assert.Contains(text, parts);
 
         Assert.Contains("==== EraSelectionPage", app.Type("4"));
-        Assert.Contains("==== MainPage", app.Type("4"));
+        Assert.Contains("==== MainPage", app.Type("0"));
+        app.Type("1");
+        var title = app.Type("4");
+        Assert.Contains("==== MainPage", title);
+        Assert.DoesNotContain("[0] ←", title);
         app.Type("1");
         app.Type("5");
         Assert.Equal(0, app.ExitCode);

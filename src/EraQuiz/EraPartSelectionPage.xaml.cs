@@ -9,9 +9,9 @@ namespace pelneza.EraQuiz;
 public partial class EraPartSelectionPage : ContentPage
 {
     /// <summary>
-    /// Static, so every instance shares the latest era index; the buttons read it when clicked.
+    /// Each page keeps its own era index; the buttons read it when clicked.
     /// </summary>
-    public static int eraIndex;
+    public int eraIndex;
 
     public EraPartSelectionPage(int EraIndex)
     {
@@ -51,8 +51,7 @@ public partial class EraPartSelectionPage : ContentPage
     // 戻るボタンのイベント
     private async void Button_BACK(object sender, EventArgs e)
     {
-        // A new page is pushed rather than popping this one, so the navigation stack grows with
-        // each back press.
-        await Navigation.PushAsync(new EraSelectionPage());
+        // このページを閉じて時代の選択へ戻る
+        await Navigation.PopAsync();
     }
 }

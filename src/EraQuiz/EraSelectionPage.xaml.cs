@@ -252,9 +252,7 @@ public partial class EraSelectionPage : ContentPage
 	/// <param name="e"></param>
 	async void OnGotoTitle(object? sender, EventArgs e)
 	{
-		// This pushes a fresh MainPage on top instead of popping, so this page and everything
-		// beneath it stay on the navigation stack.
-		await Navigation.PushAsync(new MainPage()); // タイトル画面へ移動
+		await Navigation.PopToRootAsync(); // タイトル画面へ移動
 	}
 
 

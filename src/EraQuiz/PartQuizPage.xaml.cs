@@ -423,6 +423,8 @@ public partial class PartQuizPage : ContentPage
         // 記録
         m_quizItems[m_i現在の問題の番号].SelectAnswer = selectNumber;
 
+        // 履歴用の記録は最初の 10 問のみ（記録用配列の大きさまで）
+        if (m_i現在の問題の番号 >= m_i記録_問題ID.Length) return;
         m_i記録_問題ID[m_i現在の問題の番号] = m_quizItems[m_i現在の問題の番号].ID;
         m_i記録_選択した答え[m_i現在の問題の番号] = selectNumber;
         m_i記録_正誤[m_i現在の問題の番号] = (selectNumber == correctNumber) ? 1 : 0;

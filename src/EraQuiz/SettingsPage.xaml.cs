@@ -231,8 +231,8 @@ public partial class SettingsPage : ContentPage
             }
         } // フラグチェック
 
-        // ページ遷移
-        await Navigation.PushAsync(new MainPage());
+        // ページ遷移（新しいタイトル画面から画面の履歴を始め直す）
+        Microsoft.Maui.Controls.Application.Current.Windows[0].Page = new AppShell();
     }
 
     // SAVEボタン  
@@ -248,7 +248,7 @@ public partial class SettingsPage : ContentPage
             }
 
             // UPSERT（UpdateができなければInsert）のロジック
-            string connectionString = $"Data Source={databaseFile}";
+            string connectionString = $"Data Source={Path.Combine(FileSystem.AppDataDirectory, databaseFile)}";
             using (var connection = new SqliteConnection(connectionString))
             {
                 await connection.OpenAsync();
@@ -292,16 +292,14 @@ public partial class SettingsPage : ContentPage
                 }
             }
 
+            // 保存できたときだけ変更フラグを下ろす
+            m_bChangedFlag = false;
             await DisplayAlert("保存", "設定をデータベースに保存しました", "OK");
         }
         catch (Exception)
         {
             await DisplayAlert("エラー", $"保存に失敗しました", "OK");
         }
-
-        // This runs after both success and failure, so a failed save also clears the
-        // unsaved-changes flag.
-        m_bChangedFlag = false;
 
     }
 

@@ -310,7 +310,9 @@ public partial class Section_0100_200 : ContentPage
 
         // 記録用配列に保存
         m_quizItems[m_i現在の問題の番号].SelectAnswer = selectNumber;
-        // Records are indexed by question position, matching the 10-slot record arrays.
+        // Records are indexed by question position, matching the 10-slot record arrays; later
+        // answers are not recorded.
+        if (m_i現在の問題の番号 >= m_i記録_問題ID.Length) return;
         m_i記録_問題ID[m_i現在の問題の番号] = m_quizItems[m_i現在の問題の番号].ID;
         m_i記録_選択した答え[m_i現在の問題の番号] = selectNumber;
         m_i記録_正誤[m_i現在の問題の番号] = (selectNumber == correctAnswer) ? 1 : 0;

@@ -2,7 +2,8 @@
 // action it prints the page on top: its visible labels, its buttons numbered, switches, sliders
 // and pickers with their values; font family and size beside a text where they are set. It reads
 // typed lines: a number presses that button or toggles that switch; a number and a value sets that
-// slider or picks that picker item. Each DisplayAlert is printed with its choices and answered by
+// slider or picks that picker item; 0 is the back arrow of the window's navigation bar, shown when
+// there is a page to go back to. Each DisplayAlert is printed with its choices and answered by
 // the next line. End of input ends the program.
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Handlers;
@@ -14,24 +15,29 @@ namespace Microsoft.Maui
         readonly Queue<(AlertArguments Alert, TaskCompletionSource<bool> Answer)> alerts = new();
         readonly List<View> controls = [];
         MauiContext context = null!;
-        Shell shell = null!;
+        Window window = null!;
 
-        Page Top => shell.CurrentPage;
+        // The window's page: the app's shell, or a new one that the app puts in its place.
+        Shell shell => (Shell)window.Page!;
+        Page? Top => shell.CurrentPage;
 
         public void Run(IApplication app)
         {
             context = new MauiContext(this);
-            var window = (Window)app.CreateWindow(new ActivationState(context));
+            window = (Window)app.CreateWindow(new ActivationState(context));
             var windowHandler = new WindowStandIn();
             windowHandler.SetMauiContext(context);
             window.Handler = windowHandler;
-            shell = (Shell)window.Page!;
-            Show(shell);
-            ((IShellContentController)shell.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
 
             while (true)
             {
-                ui.RunUntilSettled(() => alerts.Count > 0 || Top.Handler is null);
+                ui.RunUntilSettled(() => alerts.Count > 0 || Top?.Handler is null);
+                if (Top is null)
+                {
+                    Show(shell);
+                    ((IShellContentController)shell.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
+                    continue;
+                }
                 if (Top.Handler is null)
                 {
                     Show(Top);
@@ -50,6 +56,7 @@ namespace Microsoft.Maui
                 }
                 controls.Clear();
                 Console.WriteLine($"==== {Top.GetType().Name} {Top.Title} [{window.Width}×{window.Height}] ====");
+                if (shell.Navigation.NavigationStack.Count > 1) Console.WriteLine("[0] ←");
                 Print(Top);
                 if ((line = ReadTyped()) is null) return;
                 Act(line.Trim().Split(' ', 2));
@@ -114,6 +121,11 @@ namespace Microsoft.Maui
 
         void Act(string[] typed)
         {
+            if (typed[0] == "0" && shell.Navigation.NavigationStack.Count > 1)
+            {
+                shell.SendBackButtonPressed();
+                return;
+            }
             if (!int.TryParse(typed[0], out var number) || number < 1 || number > controls.Count) return;
             var value = typed.Length > 1 ? typed[1].Trim() : "";
             switch (controls[number - 1])
