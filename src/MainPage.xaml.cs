@@ -15,7 +15,7 @@ namespace pelneza
         }
 
         // クイズを始めるボタンで呼ばれる
-        async void OnCounterClicked(object? sender, EventArgs e)
+        async void OnStartQuizClicked(object? sender, EventArgs e)
         {
             await Navigation.PushAsync(new pelneza.EraQuiz.EraSelectionPage());
         }
