@@ -25,14 +25,14 @@ public partial class SettingsPage : ContentPage
         ContactForm.IsVisible = false;
         ClearData.IsVisible = false;
 
-        LoadSettings_0000();
+        LoadSettings();
 
         // The flag is reset after loading because assigning control values during load can fire
         // handlers that set it.
         m_bChangedFlag = false;
     }
 
-    private void LoadSettings_0000()
+    private void LoadSettings()
     {
         // DBから設定を読み込みメンバ変数に格納
         gSetting.LoadSettings();
