@@ -379,9 +379,9 @@ public partial class Section_0100_100 : ContentPage
                             pCorr.ParameterName = "@correct";
                             command.Parameters.Add(pCorr);
 
-                            var pTime  = command.CreateParameter();
-                            pTime.ParameterName = "@zidai";
-                            command.Parameters.Add(pTime);
+                            var pZidai = command.CreateParameter();
+                            pZidai.ParameterName = "@zidai";
+                            command.Parameters.Add(pZidai);
 
                             var pSec   = command.CreateParameter();
                             pSec.ParameterName = "@section";
@@ -408,7 +408,7 @@ public partial class Section_0100_100 : ContentPage
                                 pId.Value   = m_i記録_問題ID[i];
                                 pSel.Value  = m_i記録_選択した答え[i];
                                 pCorr.Value = m_i記録_正誤[i];
-                                pTime.Value = m_i記録_区分_時代[i] ?? string.Empty;
+                                pZidai.Value = m_i記録_区分_時代[i] ?? string.Empty;
                                 pSec.Value  = m_i記録_区分_部分[i]  ?? string.Empty;
                                 pLv.Value   = m_i記録_難易度[i];
 
