@@ -45,7 +45,7 @@ public partial class EraSelectionPage : ContentPage
 	{
 		// The index passed on is zero-based and follows the button order: the name's number
 		// divided by 100, minus one. For example, Section0100 gives 0 and Section1700 gives 16.
-		await Navigation.PushAsync(new EraPartSelectionPage(0)); // Page2へ移動
+		await Navigation.PushAsync(new EraPartSelectionPage(0)); // 区分の選択へ移動
 	}
 
 
@@ -57,7 +57,7 @@ public partial class EraSelectionPage : ContentPage
 	/// <param name="e"></param>
 	async void Section_0200(object sender, EventArgs e)
 	{
-		await Navigation.PushAsync(new EraPartSelectionPage(1)); // Page2へ移動
+		await Navigation.PushAsync(new EraPartSelectionPage(1)); // 区分の選択へ移動
 	}
 
 
@@ -69,7 +69,7 @@ public partial class EraSelectionPage : ContentPage
 	/// <param name="e"></param>
 	async void Section_0300(object sender, EventArgs e)
 	{
-		await Navigation.PushAsync(new EraPartSelectionPage(2)); // Page2へ移動
+		await Navigation.PushAsync(new EraPartSelectionPage(2)); // 区分の選択へ移動
 	}
 
 
@@ -81,7 +81,7 @@ public partial class EraSelectionPage : ContentPage
 	/// <param name="e"></param>
 	async void Section_0400(object sender, EventArgs e)
 	{
-		await Navigation.PushAsync(new EraPartSelectionPage(3)); // Page2へ移動
+		await Navigation.PushAsync(new EraPartSelectionPage(3)); // 区分の選択へ移動
 	}
 
 
@@ -93,7 +93,7 @@ public partial class EraSelectionPage : ContentPage
 	/// <param name="e"></param>
 	async void Section_0500(object sender, EventArgs e)
 	{
-		await Navigation.PushAsync(new EraPartSelectionPage(4)); // Page2へ移動
+		await Navigation.PushAsync(new EraPartSelectionPage(4)); // 区分の選択へ移動
 	}
 
 
@@ -105,7 +105,7 @@ public partial class EraSelectionPage : ContentPage
 	/// <param name="e"></param>
 	async void Section_0600(object sender, EventArgs e)
 	{
-		await Navigation.PushAsync(new EraPartSelectionPage(5)); // Page2へ移動
+		await Navigation.PushAsync(new EraPartSelectionPage(5)); // 区分の選択へ移動
 	}
 
 
@@ -117,7 +117,7 @@ public partial class EraSelectionPage : ContentPage
 	/// <param name="e"></param>
 	async void Section_0700(object sender, EventArgs e)
 	{
-		await Navigation.PushAsync(new EraPartSelectionPage(6)); // Page2へ移動
+		await Navigation.PushAsync(new EraPartSelectionPage(6)); // 区分の選択へ移動
 	}
 
 
@@ -131,7 +131,7 @@ public partial class EraSelectionPage : ContentPage
 	{
 		// Section0800 is a Europe topic rather than a Japanese era, but it still takes index 7
 		// from its place in the list.
-		await Navigation.PushAsync(new EraPartSelectionPage(7)); // Page2へ移動
+		await Navigation.PushAsync(new EraPartSelectionPage(7)); // 区分の選択へ移動
 	}
 
 
@@ -143,7 +143,7 @@ public partial class EraSelectionPage : ContentPage
 	/// <param name="e"></param>
 	async void Section_0900(object sender, EventArgs e)
 	{
-		await Navigation.PushAsync(new EraPartSelectionPage(8)); // Page2へ移動
+		await Navigation.PushAsync(new EraPartSelectionPage(8)); // 区分の選択へ移動
 	}
 
 
@@ -155,7 +155,7 @@ public partial class EraSelectionPage : ContentPage
 	/// <param name="e"></param>
 	async void Section_1000(object sender, EventArgs e)
 	{
-		await Navigation.PushAsync(new EraPartSelectionPage(9)); // Page2へ移動
+		await Navigation.PushAsync(new EraPartSelectionPage(9)); // 区分の選択へ移動
 	}
 
 
@@ -167,7 +167,7 @@ public partial class EraSelectionPage : ContentPage
 	/// <param name="e"></param>
 	async void Section_1100(object sender, EventArgs e)
 	{
-		await Navigation.PushAsync(new EraPartSelectionPage(10)); // Page2へ移動
+		await Navigation.PushAsync(new EraPartSelectionPage(10)); // 区分の選択へ移動
 	}
 
 
@@ -179,7 +179,7 @@ public partial class EraSelectionPage : ContentPage
 	/// <param name="e"></param>
 	async void Section_1200(object sender, EventArgs e)
 	{
-		await Navigation.PushAsync(new EraPartSelectionPage(11)); // Page2へ移動
+		await Navigation.PushAsync(new EraPartSelectionPage(11)); // 区分の選択へ移動
 	}
 
 
@@ -191,7 +191,7 @@ public partial class EraSelectionPage : ContentPage
 	/// <param name="e"></param>
 	async void Section_1300(object sender, EventArgs e)
 	{
-		await Navigation.PushAsync(new EraPartSelectionPage(12)); // Page2へ移動
+		await Navigation.PushAsync(new EraPartSelectionPage(12)); // 区分の選択へ移動
 	}
 
 
@@ -203,7 +203,7 @@ public partial class EraSelectionPage : ContentPage
 	/// <param name="e"></param>
 	async void Section_1400(object sender, EventArgs e)
 	{
-		await Navigation.PushAsync(new EraPartSelectionPage(13)); // Page2へ移動
+		await Navigation.PushAsync(new EraPartSelectionPage(13)); // 区分の選択へ移動
 	}
 
 
@@ -215,7 +215,7 @@ public partial class EraSelectionPage : ContentPage
 	/// <param name="e"></param>
 	async void Section_1500(object sender, EventArgs e)
 	{
-		await Navigation.PushAsync(new EraPartSelectionPage(14)); // Page2へ移動
+		await Navigation.PushAsync(new EraPartSelectionPage(14)); // 区分の選択へ移動
 	}
 
 
@@ -227,7 +227,7 @@ public partial class EraSelectionPage : ContentPage
 	/// <param name="e"></param>
 	async void Section_1600(object sender, EventArgs e)
 	{
-		await Navigation.PushAsync(new EraPartSelectionPage(15)); // Page2へ移動
+		await Navigation.PushAsync(new EraPartSelectionPage(15)); // 区分の選択へ移動
 	}
 
 
@@ -239,7 +239,7 @@ public partial class EraSelectionPage : ContentPage
 	/// <param name="e"></param>
 	async void Section_1700(object sender, EventArgs e)
 	{
-		await Navigation.PushAsync(new EraPartSelectionPage(16)); // Page2へ移動
+		await Navigation.PushAsync(new EraPartSelectionPage(16)); // 区分の選択へ移動
 	}
 
 
